@@ -1,7 +1,7 @@
 using Quartz;
 using System.Threading.Tasks;
 using service.Utility;
-using service.Methods;
+using Methods = service.Methods;
 using System.Net;
 using service;
 using service.Infrastructure;

@@ -11,6 +11,13 @@ namespace service.Infrastructure {
      
      private const string webconsole_uri = "https://webconsole.example/";
      private const int request_timeout = 60;
+
+     /// <summary>
+     /// The console's address: CONNECTION_SETTINGS webconsole_uri when set, else the compiled-in one.
+     /// </summary>
+     public static Uri ConsoleUri {
+         get { return new Uri(varglobal.ini.IniReadValue("CONNECTION_SETTINGS", "webconsole_uri", webconsole_uri)); }
+     }
         
      public WebConsoleClient() {
   // These ServicePointManager settings are process-wide, so creating a client changes every other
@@ -29,7 +36,7 @@ namespace service.Infrastructure {
          // This header asks the console for Italian responses.
          DefaultRequestHeaders.Add("Accept-Language", "it");
      
-         BaseAddress = new Uri(webconsole_uri);
+         BaseAddress = ConsoleUri;
          Timeout = TimeSpan.FromSeconds(request_timeout);
      }
 
@@ -48,7 +55,7 @@ namespace service.Infrastructure {
                     "CRYPTING_KEY_PLACEHOLDER" + Utilities.GetMachineGuid().Replace("-", ""))));
          DefaultRequestHeaders.Add("Accept-Language", "it");
 
-         BaseAddress = new Uri(webconsole_uri);
+         BaseAddress = ConsoleUri;
          Timeout = TimeSpan.FromSeconds(request_timeout);
      }
     }

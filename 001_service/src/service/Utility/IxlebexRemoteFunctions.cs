@@ -201,7 +201,7 @@ namespace service.Utility
             if (!Directory.Exists(varglobal.remoteIViniPath.Replace(searchFilename, "")) || !File.Exists(varglobal.remoteIViniPath))
             {
                 varglobal.id_remote = "";
-                varglobal.chka = isRunning ? DateTime.Now.ToString("yyyyMMssHHmmss") : "";
+                varglobal.chka = isRunning ? DateTime.Now.ToString("yyyyMMddHHmmss") : "";
                 varglobal.chln = "";
                 varglobal.chfp = "";
                 varglobal.chpv = "";
@@ -230,7 +230,7 @@ namespace service.Utility
                 if (String.IsNullOrEmpty(varglobal.chfp))
                 {
                     varglobal.id_remote = "";
-                    varglobal.chka = isRunning ? DateTime.Now.ToString("yyyyMMssHHmmss") : "";
+                    varglobal.chka = isRunning ? DateTime.Now.ToString("yyyyMMddHHmmss") : "";
                     varglobal.chln = "";
                     varglobal.chfp = "";
                     varglobal.chpv = "";
@@ -249,7 +249,7 @@ namespace service.Utility
                         // until the tool writes it again.
                         varglobal.remote_ini.IniWriteValue("CH", "CHFP", "");
                         varglobal.id_remote = "";
-                        varglobal.chka = isRunning ? DateTime.Now.ToString("yyyyMMssHHmmss") : "";
+                        varglobal.chka = isRunning ? DateTime.Now.ToString("yyyyMMddHHmmss") : "";
                         varglobal.chln = "";
                         varglobal.chfp = "";
                         varglobal.chpv = "";
@@ -271,7 +271,7 @@ namespace service.Utility
                         else
                             varglobal.chco = isRunning ? "1" : "0";
                         varglobal.id_remote = varglobal.remote_ini.IniReadValue("CH", "SHORTID", "");
-                        varglobal.chka = isRunning ? DateTime.Now.ToString("yyyyMMssHHmmss") : "";
+                        varglobal.chka = isRunning ? DateTime.Now.ToString("yyyyMMddHHmmss") : "";
                         varglobal.chln = varglobal.remote_ini.IniReadValue("CH", "CHLN", "");
                         varglobal.chpv = varglobal.remote_ini.IniReadValue("CH", "CHPV", "");
                         varglobal.chga = varglobal.remote_ini.IniReadValue("CH", "CHGA", "");

@@ -98,9 +98,9 @@ namespace service.ITFunctions.WMIWin32Classes
             partition.ErrorDescription = (string)v["ErrorDescription"];
             partition.ErrorMethodology = (string)v["ErrorMethodology"];
             partition.Index = (uint?)v["Index"];
-            partition.IdentifyingDescriptions = (string[])v["ErrorDescription"];
+            partition.IdentifyingDescriptions = (string[])v["IdentifyingDescriptions"];
             partition.LastErrorCode = (uint?)v["LastErrorCode"];
-            partition.MaxQuiesceTime = (ulong?)v["LastErrorCode"];
+            partition.MaxQuiesceTime = (ulong?)v["MaxQuiesceTime"];
             partition.Name = (string)v["Name"];
             // UInt64? is the same type as ulong?.
             partition.NumberOfBlocks = (UInt64?)v["NumberOfBlocks"];

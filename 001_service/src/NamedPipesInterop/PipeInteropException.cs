@@ -1,0 +1,16 @@
+using System;
+
+namespace NamedPipesInterop
+{
+    /// <summary>
+    /// Base of the pipe exceptions in PipetestInterop.cs.
+    /// </summary>
+    [Serializable]
+    public class PipeInteropException : Exception
+    {
+        public PipeInteropException(string message)
+            : base(message)
+        {
+        }
+    }
+}
