@@ -132,7 +132,10 @@ namespace WebConsoleStandIn
 
                 case "PUT api/computers/rmvwg":
                     if (!Computers.ContainsKey(form["id_computer"] ?? "")) return NotFound(out status);
-                    return PutInWorkgroup(form["name_new_workgroup"], form["id_computer"], out status);
+                    // Moving a PC answers OK, whether or not its new workgroup had to be created.
+                    JToken moved = PutInWorkgroup(form["name_new_workgroup"], form["id_computer"], out status);
+                    if (status == 201) status = 200;
+                    return moved;
 
                 case "PUT api/workgroups/name":
                     if (!Workgroups.ContainsKey(last)) return NotFound(out status);

@@ -12,6 +12,8 @@ namespace IxlebexCA.Tests
         [Fact]
         public void EndpointFromServiceConfigurationAnswersArithmetic()
         {
+            // The test runs with the service's App.config.
+            Assert.NotNull(System.Configuration.ConfigurationManager.GetSection("system.serviceModel/services"));
             var host = new ServiceHost(typeof(IHS_InterfaceService));
             host.Open();
             try
