@@ -2,7 +2,7 @@ using GarvaRa.BelroZa_ServiceReference;
 using GarvaRa.Methods;
 using GarvaRa.Properties;
 using BelroZa_ConsoleGUI;
-using ini;
+using service.ini;
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
@@ -434,13 +434,12 @@ namespace GarvaRa
         private void service_uninstall_button_Click(object sender, RoutedEventArgs e)
         {
             string serviceExeFilename = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "IxlebexCAsvc.exe");
-            string vz = @"C:\default_wcfsamples\WF_WCF_Samples\WCF\Basic\Services\Hosting\WindowsService\CS\service\bin\";
 
             Process proc__uninstall = new Process
             {
                 StartInfo = new ProcessStartInfo
                 {
-                    FileName = vz + "service.exe",
+                    FileName = serviceExeFilename,
                     Arguments = "--uninstall",
                     UseShellExecute = false,
                     RedirectStandardOutput = true,
@@ -459,7 +458,7 @@ namespace GarvaRa
                 proc__uninstall.BeginErrorReadLine();
                 proc__uninstall.WaitForExit();
                 this.Cursor = Cursors.Arrow;
-                if (Utilities.IsServiceInstalled("IxlebexCAsvc"))
+                if (Utilities.IsServiceInstalled("QuadaLio"))
                 {
                     IsServiceRunning(varglobal.sc);
                 }
@@ -550,7 +549,7 @@ namespace GarvaRa
                 proc__install.BeginErrorReadLine();
                 proc__install.WaitForExit();
                 System.Threading.Thread.Sleep(1000);
-                if (Utilities.IsServiceInstalled("IxlebexCAsvc"))
+                if (Utilities.IsServiceInstalled("QuadaLio"))
                 {
                     System.Threading.Thread.Sleep(1000);
                     if (GetSvcStatus(varglobal.sc) != null)
@@ -674,7 +673,7 @@ namespace GarvaRa
             try
             {
 
-                bool serv = Utilities.IsServiceInstalled("IxlebexCAsvc");
+                bool serv = Utilities.IsServiceInstalled("QuadaLio");
 
                 if (!serv)
                 {
@@ -905,7 +904,7 @@ namespace GarvaRa
             this.registerPC_button.IsEnabled = true;
             Registering = false;
             varglobal.first_run = false;
-            Utilities.RefreshVarGlobal();
+            RefreshVarGlobal();
             nIcon.ShowBalloonTip(2500, "GardeLin", Properties.Resources.serviceText + " " + IsServiceRunning(varglobal.sc) + " - " + (varglobal.IsRegistered == "YES" ? Properties.Resources.pcstatus_valueJoined : Properties.Resources.pcstatus_valueNotJoined), System.Windows.Forms.ToolTipIcon.Info);
 
         }
@@ -1198,7 +1197,7 @@ namespace GarvaRa
                 }
                 string serviceExeFilename = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "IxlebexCAsvc.exe");
 
-                if (Utilities.IsServiceInstalled("IxlebexCAsvc"))
+                if (Utilities.IsServiceInstalled("QuadaLio"))
                 {
                     Utilities.log("Service found, preparing to uninstall");
                     Process proc__uninstall = new Process
@@ -1222,7 +1221,7 @@ namespace GarvaRa
                     proc__uninstall.BeginErrorReadLine();
                     proc__uninstall.WaitForExit();
                     Cursor = Cursors.Arrow;
-                    if (!Utilities.IsServiceInstalled("IxlebexCAsvc"))
+                    if (!Utilities.IsServiceInstalled("QuadaLio"))
                     {
                         Utilities.log("Service uninstalled correctly");
                     }
