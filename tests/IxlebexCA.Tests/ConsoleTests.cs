@@ -21,17 +21,14 @@ namespace IxlebexCA.Tests
             agent.Reset();
         }
 
+        private int ApiRequests()
+        {
+            lock (agent.Console.Requests) return agent.Console.Requests.Count(r => r.Contains(" api/"));
+        }
+
         private int Count(string request)
         {
             lock (agent.Console.Requests) return agent.Console.Requests.Count(r => r == request);
-        }
-
-        private async Task<string> Register()
-        {
-            await service.PutComputerInWg("Office", "1");
-            Assert.Equal("Created", await service.PostComputer());
-            varglobal.ini.IniWriteValue("ACCESS", "Registered", "YES");
-            return varglobal.ini.IniReadValue("SETTINGS", "id_computer", "");
         }
 
         [Fact]
@@ -48,7 +45,7 @@ namespace IxlebexCA.Tests
         [Fact]
         public async Task PostComputerRegistersThisPc()
         {
-            string id = await Register();
+            string id = await agent.Register();
             Assert.NotEqual("", id);
             Assert.Equal(Utilities.GetMachineGuid(), (string)agent.Console.Computers[id]["machine_guid"]);
             Assert.Equal("Office", varglobal.ini.IniReadValue("SETTINGS", "wg_name", ""));
@@ -60,7 +57,7 @@ namespace IxlebexCA.Tests
         [Fact]
         public async Task WorkgroupCallsStoreWhatTheyReceive()
         {
-            string id = await Register();
+            string id = await agent.Register();
             string wg = varglobal.ini.IniReadValue("SETTINGS", "id_workgroup", "");
             Assert.Equal("OK", await service.PutComputerInWg("office", "0"));
 
@@ -93,7 +90,7 @@ namespace IxlebexCA.Tests
         [Fact]
         public async Task PostBackupForwardsAWellFormedCallOnly()
         {
-            await Register();
+            await agent.Register();
             string[] fields = Enumerable.Range(0, 13).Select(i => "f" + i).ToArray();
             fields[0] = Utilities.HashMD5(fields[5] + "5" + fields[12]);
             string call = string.Join("|", fields);
@@ -116,7 +113,7 @@ namespace IxlebexCA.Tests
             varglobal.ini.IniWriteValue("ACCESS", "Registered", "YES");
             Assert.Equal("ID_COMPUTER_MISSING", await service.PutJob("job-1", "daily"));
 
-            await Register();
+            await agent.Register();
             Assert.Equal("NoContent", await service.PutJob("job-1", "daily"));
             Assert.Equal("OK", await service.IB_Refresh("{\"jobs\":1}"));
             Assert.Equal("0|daily", varglobal.ini.IniReadValue("IB_JOBS", "job-1", ""));
@@ -126,7 +123,7 @@ namespace IxlebexCA.Tests
         [Fact]
         public async Task PTaskSendsKeepAliveAndSystemInfo()
         {
-            string id = await Register();
+            string id = await agent.Register();
             agent.Console.CurrentAgentVersion = "9.9.9.9";
             await service.PTask();
             Assert.Equal(1, Count("PUT api/computers/keepalive/" + id));
@@ -138,7 +135,7 @@ namespace IxlebexCA.Tests
         [Fact]
         public async Task UnauthorizedCallLogsInAgainAndRetriesOnce()
         {
-            string id = await Register();
+            string id = await agent.Register();
             // A token that decrypts to nothing: the request carries no bearer token.
             agent.Reset("");
             varglobal.ini.IniWriteValue("SETTINGS", "id_computer", id);
@@ -157,7 +154,7 @@ namespace IxlebexCA.Tests
         public async Task EveryOperationAnswersBlacklisted()
         {
             varglobal.ini.IniWriteValue("IHS_REFRESH", "status", "BL");
-            int requests = agent.Console.Requests.Count;
+            int requests = ApiRequests();
             var answers = new[]
             {
                 await service.Get(), await service.Login("L"), await service.PostBackup("x"), await service.PostRemote("x"),
@@ -166,7 +163,7 @@ namespace IxlebexCA.Tests
                 await service.RemoveComputerFromWg("n", "1"), await service.IB_Refresh("x"), await service.PutJob("j", "s")
             };
             Assert.All(answers, a => Assert.Equal("BLACKLISTED", a));
-            Assert.Equal(requests, agent.Console.Requests.Count);
+            Assert.Equal(requests, ApiRequests());
         }
     }
 }

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Threading.Tasks;
+using BelroZa.WindowsService;
 using service.ini;
 using service.Utility;
 using WebConsoleStandIn;
@@ -41,6 +43,18 @@ namespace IxlebexCA.Tests
             string guid = Utilities.CreateConsoleRegKey();
             varglobal.ini.IniWriteValue("ACCESS", "Token", EncryptHashClass.AES128_Encrypt(token, "CRYPTING_KEY_PLACEHOLDER" + guid.Replace("-", "")));
             varglobal.ini.IniWriteValue("ACCESS", "license", "LICENSE-1");
+        }
+
+        /// <summary>
+        /// Registers this PC in the workgroup Office through the WCF operations; returns its id.
+        /// </summary>
+        public async Task<string> Register()
+        {
+            var service = new IHS_InterfaceService();
+            await service.PutComputerInWg("Office", "1");
+            Assert.Equal("Created", await service.PostComputer());
+            varglobal.ini.IniWriteValue("ACCESS", "Registered", "YES");
+            return varglobal.ini.IniReadValue("SETTINGS", "id_computer", "");
         }
 
         public string Log()

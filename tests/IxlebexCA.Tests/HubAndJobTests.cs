@@ -25,13 +25,6 @@ namespace IxlebexCA.Tests
             lock (agent.Console.Hub.Calls) return agent.Console.Hub.Calls.Contains(call);
         }
 
-        private async Task<string> Register()
-        {
-            await service.PutComputerInWg("Office", "1");
-            await service.PostComputer();
-            return varglobal.ini.IniReadValue("SETTINGS", "id_computer", "");
-        }
-
         [Fact]
         public async Task RTMessageReturnsTheHubsAnswerAndRTMReachesIt()
         {
@@ -66,7 +59,7 @@ namespace IxlebexCA.Tests
         public async Task PostRemoteReportsTheRemoteToolAndRefreshesThePage()
         {
             Assert.Equal("NOPCID", await service.PostRemote("x"));
-            string id = await Register();
+            string id = await agent.Register();
             BelroZaService.hubClient = new MyHubClient();
             Assert.Equal("OK", await service.PostRemote("x"));
             Assert.Equal("0", (string)agent.Console.Computers[id]["connected_remote"]);
@@ -76,7 +69,7 @@ namespace IxlebexCA.Tests
         [Fact]
         public async Task KeepAliveJobReportsAndRecordsHealth()
         {
-            string id = await Register();
+            string id = await agent.Register();
             agent.Console.CurrentAgentVersion = varglobal.agentSVCversion;
             BelroZaService.hubClient = null;
             await new IDGJob().Execute(null);
@@ -94,7 +87,7 @@ namespace IxlebexCA.Tests
         [Fact]
         public async Task KeepAliveJobBlacklistsOnStatus99()
         {
-            string id = await Register();
+            string id = await agent.Register();
             agent.Console.Computers[id]["status"] = "99";
             await new IDGJob().Execute(null);
             Assert.Equal("BL", varglobal.ini.IniReadValue("IHS_REFRESH", "status", ""));
