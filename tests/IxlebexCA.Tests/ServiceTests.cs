@@ -1,6 +1,9 @@
 using System;
+using System.Configuration;
 using System.IO;
+using System.Linq;
 using System.ServiceModel;
+using System.ServiceModel.Configuration;
 using BelroZa.WindowsService;
 using service.ini;
 using Xunit;
@@ -9,12 +12,30 @@ namespace IxlebexCA.Tests
 {
     public class ServiceTests
     {
+        /// <summary>
+        /// Opens IHS_InterfaceService from the service's own IxlebexCAsvc.exe.config, read directly
+        /// rather than through the test process's configuration.
+        /// </summary>
+        private class ServiceConfigHost : ServiceHost
+        {
+            public ServiceConfigHost() : base(typeof(IHS_InterfaceService))
+            {
+            }
+
+            protected override void ApplyConfiguration()
+            {
+                var map = new ExeConfigurationFileMap { ExeConfigFilename = typeof(IHS_InterfaceService).Assembly.Location + ".config" };
+                var model = ServiceModelSectionGroup.GetSectionGroup(ConfigurationManager.OpenMappedExeConfiguration(map, ConfigurationUserLevel.None));
+                // Matched by the type's name: under the test runner Mono sometimes leaves
+                // Description.ConfigurationName empty.
+                LoadConfigurationSection(model.Services.Services.Cast<ServiceElement>().Single(s => s.Name == typeof(IHS_InterfaceService).FullName));
+            }
+        }
+
         [Fact]
         public void EndpointFromServiceConfigurationAnswersArithmetic()
         {
-            // The test runs with the service's App.config.
-            Assert.NotNull(System.Configuration.ConfigurationManager.GetSection("system.serviceModel/services"));
-            var host = new ServiceHost(typeof(IHS_InterfaceService));
+            var host = new ServiceConfigHost();
             host.Open();
             try
             {
