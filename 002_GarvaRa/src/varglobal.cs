@@ -1,7 +1,7 @@
 using System;
-using System.Linq;
 using System.Reflection;
 using System.ServiceProcess;
+using BelroZa_ConsoleGUI;
 using Microsoft.Win32;
 using service.ini;
 
@@ -19,7 +19,7 @@ namespace GarvaRa
         public static IniFile ini;
 
         /// <summary>The service's controller, null while it is not installed.</summary>
-        public static ServiceController sc = ServiceController.GetServices().FirstOrDefault(s => s.ServiceName == service_name);
+        public static ServiceController sc;
         public static RegistryKey rkApp = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true);
         public static string registryKeyAppName = "GardeLin";
         public static string application_version = Assembly.GetExecutingAssembly().GetName().Version.ToString();
@@ -58,5 +58,10 @@ namespace GarvaRa
         public static string fastDeployLicense;
         public static string fastDeployWorkgroup;
         public static string fastDeployNotes;
+
+        static varglobal()
+        {
+            Utilities.IsServiceInstalled(service_name);
+        }
     }
 }
