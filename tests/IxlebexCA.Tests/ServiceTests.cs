@@ -13,8 +13,8 @@ namespace IxlebexCA.Tests
     public class ServiceTests
     {
         /// <summary>
-        /// Opens IHS_InterfaceService from the service's own IxlebexCAsvc.exe.config, read directly
-        /// rather than through the test process's configuration.
+        /// Opens IHS_InterfaceService on the endpoint of the service's own IxlebexCAsvc.exe.config,
+        /// read directly rather than through the test process's configuration.
         /// </summary>
         private class ServiceConfigHost : ServiceHost
         {
@@ -26,9 +26,16 @@ namespace IxlebexCA.Tests
             {
                 var map = new ExeConfigurationFileMap { ExeConfigFilename = typeof(IHS_InterfaceService).Assembly.Location + ".config" };
                 var model = ServiceModelSectionGroup.GetSectionGroup(ConfigurationManager.OpenMappedExeConfiguration(map, ConfigurationUserLevel.None));
-                // Matched by the type's name: under the test runner Mono sometimes leaves
-                // Description.ConfigurationName empty.
-                LoadConfigurationSection(model.Services.Services.Cast<ServiceElement>().Single(s => s.Name == typeof(IHS_InterfaceService).FullName));
+                // Built from the file alone: under the test runner Mono's own lookup
+                // (LoadConfigurationSection) sometimes reads another configuration and finds
+                // neither the service nor its behavior.
+                ServiceElement service = model.Services.Services.Cast<ServiceElement>().Single(e => e.Name == typeof(IHS_InterfaceService).FullName);
+                foreach (ServiceEndpointElement endpoint in service.Endpoints)
+                {
+                    var binding = new NetTcpBinding();
+                    model.Bindings.NetTcpBinding.Bindings.Cast<NetTcpBindingElement>().Single(b => b.Name == endpoint.BindingConfiguration).ApplyConfiguration(binding);
+                    AddServiceEndpoint(endpoint.Contract, binding, new Uri(new Uri(service.Host.BaseAddresses[0].BaseAddress), endpoint.Address));
+                }
             }
         }
 
