@@ -50,6 +50,14 @@ namespace IxlebexCA.Tests
             BelroZaService.hubClient.CloseHub();
             Assert.Equal(ConnectionState.Disconnected, BelroZaService.hubClient.State);
             int connects = agent.Console.Hub.ConnectCount;
+
+            // A tick that comes while another tick is reconnecting leaves that reconnect's guard set.
+            varglobal.isReconnecting = true;
+            BelroZaService.CheckHubStatus(null);
+            Assert.True(varglobal.isReconnecting);
+            Assert.Equal(connects, agent.Console.Hub.ConnectCount);
+            varglobal.isReconnecting = false;
+
             BelroZaService.CheckHubStatus(null);
             Assert.Equal(ConnectionState.Connected, BelroZaService.hubClient.State);
             Assert.Equal(connects + 1, agent.Console.Hub.ConnectCount);

@@ -56,9 +56,11 @@ namespace BelroZa.WindowsService
                         // Reached only if StartHub returns without throwing, so the counter grows
                         // only while attempts keep failing.
                         varglobal.attemptNumber = 0;
+                        // Cleared only by the tick that set it, so later ticks cannot start a
+                        // second reconnect while this one runs.
+                        varglobal.isReconnecting = false;
                     }                    
                 }
-                varglobal.isReconnecting = false;
             }
         }
         
@@ -239,6 +241,9 @@ namespace BelroZa.WindowsService
                 Utilities.log("Message: " + Regex.Replace(ex.Message ?? "", @"\r\n?|\n", ""));
                 Utilities.log("StackTrace: " + Regex.Replace(ex.StackTrace ?? "", @"\r\n?|\n", ""));
                 Utilities.log("InnerException: " + Regex.Replace(ex.InnerException != null ? ex.InnerException.Message : "", @"\r\n?|\n", ""));
+                // Rethrown so the service manager sees the start fail instead of a running service
+                // without its endpoint, scheduler or hub.
+                throw;
             }
         }
 
