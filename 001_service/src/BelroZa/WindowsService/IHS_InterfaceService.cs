@@ -131,10 +131,19 @@ namespace BelroZa.WindowsService
             string licenseid = varglobal.ini.IniReadValue("ACCESS", "license", "");
             string id_workgroup = varglobal.ini.IniReadValue("SETTINGS", "id_workgroup", "");
 
-            string ixlebex_call_dec = EncryptHashClass.AES128_Decrypt(ixlebex_call, "<AES_KEY>");
-            if (Utilities.HashMD5(ixlebex_call_dec.Split('|')[5] + "5" + ixlebex_call_dec.Split('|')[12]) == ixlebex_call_dec.Split('|')[0])
+            string ixlebex_call_dec = "";
+            // A payload that cannot be decrypted or has too few fields fails the check.
+            try
             {
-                c_check = true;
+                ixlebex_call_dec = EncryptHashClass.AES128_Decrypt(ixlebex_call, "<AES_KEY>");
+                if (Utilities.HashMD5(ixlebex_call_dec.Split('|')[5] + "5" + ixlebex_call_dec.Split('|')[12]) == ixlebex_call_dec.Split('|')[0])
+                {
+                    c_check = true;
+                }
+            }
+            catch (System.Exception exc)
+            {
+                Utilities.log("Message: " + Regex.Replace(exc.Message ?? "", @"\r\n?|\n", ""));
             }
             if (c_check)
             {
