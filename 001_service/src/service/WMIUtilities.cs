@@ -32,13 +32,15 @@ namespace service
 
             //Format propertyName for WQL
             string propertyNameFormatted = propertyName.Replace("\\", "\\\\");
+            // The value goes inside a quoted WQL string, where backslash and double quote are escaped.
+            string propertyValueFormatted = propertyValue.Replace("\\", "\\\\").Replace("\"", "\\\"");
 
 
             // For example, className "Win32_Service", propertyName "Name" and value "x" give
             // SELECT * FROM Win32_Service WHERE Name="x".
             string query = string.Format(CultureInfo.InvariantCulture,
                 "SELECT * FROM {0} WHERE {1}=\"{2}\"",
-                className, propertyNameFormatted, propertyValue);
+                className, propertyNameFormatted, propertyValueFormatted);
 
             SelectQuery selectQuery = new SelectQuery(query);
 
@@ -85,13 +87,15 @@ namespace service
 
             //Format propertyName for WQL
             string propertyNameFormatted = propertyName.Replace("\\", "\\\\");
+            // The value goes inside a quoted WQL string, where backslash and double quote are escaped.
+            string propertyValueFormatted = propertyValue.Replace("\\", "\\\\").Replace("\"", "\\\"");
 
 
             // propertiesToLoad is joined with commas: {"Name","State"} gives SELECT Name,State
             // FROM the class. A null array makes String.Join throw ArgumentNullException.
             string query = string.Format(CultureInfo.InvariantCulture,
                 "SELECT {3} FROM {0} WHERE {1}=\"{2}\"",
-                className, propertyNameFormatted, propertyValue, String.Join(",", propertiesToLoad));
+                className, propertyNameFormatted, propertyValueFormatted, String.Join(",", propertiesToLoad));
 
             SelectQuery selectQuery = new SelectQuery(query);
 

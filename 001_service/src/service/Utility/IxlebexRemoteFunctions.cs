@@ -60,9 +60,7 @@ namespace service.Utility
         {
             
             varglobal.windowsMachineGuid = Utilities.GetWindowsMachineGuid();
-            // IsServiceInstalled sets varglobal.service_remote only for the name
-            // "IxlebexService". For this name it leaves that field as an earlier call left it,
-            // and a null field is reported as "NotInstalled".
+            // IsServiceInstalled also sets varglobal.service_remote, which the status below reads.
             varglobal.service_remote_ISinstalled = Utilities.IsServiceInstalled("IxlebexRemoteSvc");
             bool isRunning = false;
 
@@ -84,6 +82,7 @@ namespace service.Utility
                 varglobal.chga = "";
                 varglobal.chco = "";
                 varglobal.remote_viewonly = "0";
+                varglobal.clac = "";
                 varglobal.id_remote = "";
 
                 varglobal.ini.IniWriteValue("IXLEBEXREMOTE", "id", "");
@@ -114,6 +113,7 @@ namespace service.Utility
                     varglobal.chga = "";
                     varglobal.chco = "";
                     varglobal.remote_viewonly = "0";
+                    varglobal.clac = "";
                     varglobal.id_remote = "";
 
                     varglobal.ini.IniWriteValue("IXLEBEXREMOTE", "id", "");
@@ -133,6 +133,7 @@ namespace service.Utility
                         varglobal.chga = "";
                         varglobal.chco = "";
                         varglobal.remote_viewonly = "0";
+                        varglobal.clac = "";
                         varglobal.id_remote = "";
 
                         varglobal.ini.IniWriteValue("IXLEBEXREMOTE", "id", "");
@@ -210,6 +211,7 @@ namespace service.Utility
                 // "0".
                 varglobal.chco = isRunning && !fromPostRemote ? "1" : "0";
                 varglobal.remote_viewonly = "0";
+                varglobal.clac = "";
                 varglobal.id_remote = "";
 
                 varglobal.ini.IniWriteValue("IXLEBEXREMOTE", "id", "");
@@ -237,6 +239,7 @@ namespace service.Utility
                     varglobal.chga = "";
                     varglobal.chco = isRunning && !fromPostRemote ? "1" : "0";
                     varglobal.remote_viewonly = "0";
+                    varglobal.clac = "";
                     varglobal.id_remote = "";
 
                     varglobal.ini.IniWriteValue("IXLEBEXREMOTE", "id", "");
@@ -256,6 +259,7 @@ namespace service.Utility
                         varglobal.chga = "";
                         varglobal.chco = isRunning && !fromPostRemote ? "1" : "0";
                         varglobal.remote_viewonly = "0";
+                        varglobal.clac = "";
                         varglobal.id_remote = "";
 
                         varglobal.ini.IniWriteValue("IXLEBEXREMOTE", "id", "");

@@ -109,10 +109,12 @@ namespace service.Utility
 
             try
             {
-                StreamWriter w = new StreamWriter(log_filename, true);
-                w.WriteLine(full_msg);
-                w.Flush();
-                w.Close();
+                using (StreamWriter w = new StreamWriter(log_filename, true))
+                {
+                    w.WriteLine(full_msg);
+                    w.Flush();
+                    w.Close();
+                }
             }
             catch
             {
@@ -170,8 +172,8 @@ namespace service.Utility
                 {
                     if (service.ServiceName == name)
                     {
-                        // Only this name caches the controller that the status checks read later.
-                        if (name == "IxlebexService") varglobal.service_remote = service;
+                        // The remote tool's service names cache the controller that the status checks read later.
+                        if (name == "IxlebexService" || name == "IxlebexRemoteSvc") varglobal.service_remote = service;
                         return true;
                     }
                 }
@@ -323,9 +325,13 @@ namespace service.Utility
             {
                 foreach (RegistryKey subkey in key.GetSubKeyNames().Select(keyName => key.OpenSubKey(keyName)))
                 {
-                    DisplayName = subkey.GetValue("DisplayName") as string;
+                    using (subkey)
+                        DisplayName = subkey.GetValue("DisplayName") as string;
                     if (DisplayName != null && DisplayName.Contains(c_name))
+                    {
+                        key.Close();
                         return true;
+                    }
                 }
                 key.Close();
             }
@@ -335,9 +341,13 @@ namespace service.Utility
             {
                 foreach (RegistryKey subkey in key.GetSubKeyNames().Select(keyName => key.OpenSubKey(keyName)))
                 {
-                    DisplayName = subkey.GetValue("DisplayName") as string;
+                    using (subkey)
+                        DisplayName = subkey.GetValue("DisplayName") as string;
                     if (DisplayName != null && DisplayName.Contains(c_name))
+                    {
+                        key.Close();
                         return true;
+                    }
                 }
                 key.Close();
             }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Management;
 
 namespace service.ITFunctions.WMIWin32Classes
@@ -83,10 +84,10 @@ namespace service.ITFunctions.WMIWin32Classes
         public static explicit operator Win32_DiskDrive(ManagementObject v)
         {
             Win32_DiskDrive disk = new Win32_DiskDrive();
-            // Guarded because unboxing null into a non-nullable DateTime would throw.
+            // WMI gives dates as DMTF text; guarded because null cannot be converted to a DateTime.
             if (v["InstallDate"] != null)
             {
-                disk.InstallDate = (DateTime)v["InstallDate"];
+                disk.InstallDate = ManagementDateTimeConverter.ToDateTime((string)v["InstallDate"]);
             }
 
             disk.disk = v;
@@ -130,7 +131,7 @@ namespace service.ITFunctions.WMIWin32Classes
             // When the property is null the array stays null rather than empty, so readers must
             // check for null.
             if (v["PowerManagementCapabilities"] != null)
-                disk.PowerManagementCapabilities = (ushort?[])v["PowerManagementCapabilities"];
+                disk.PowerManagementCapabilities = ((ushort[])v["PowerManagementCapabilities"]).Select(c => (ushort?)c).ToArray();
             disk.PowerManagementSupported = v["PowerManagementSupported"] == null ? default(bool?) : (bool?)v["PowerManagementSupported"];
             disk.SCSIBus = (uint?)v["SCSIBus"];
             disk.SCSILogicalUnit = (ushort?)v["SCSILogicalUnit"];

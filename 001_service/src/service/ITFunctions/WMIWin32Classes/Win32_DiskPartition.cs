@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Management;
 
 namespace service.ITFunctions.WMIWin32Classes
@@ -73,10 +74,10 @@ namespace service.ITFunctions.WMIWin32Classes
         public static explicit operator Win32_DiskPartition(ManagementObject v)
         {
             Win32_DiskPartition partition = new Win32_DiskPartition();
-            // Guarded because null cannot be unboxed into a DateTime.
+            // WMI gives dates as DMTF text; guarded because null cannot be converted to a DateTime.
             if (v["InstallDate"] != null)
             {
-                partition.InstallDate = (DateTime)v["InstallDate"];
+                partition.InstallDate = ManagementDateTimeConverter.ToDateTime((string)v["InstallDate"]);
             }
 
             partition.partition = v;
@@ -106,7 +107,7 @@ namespace service.ITFunctions.WMIWin32Classes
             partition.NumberOfBlocks = (UInt64?)v["NumberOfBlocks"];
             partition.PNPDeviceID = (string)v["PNPDeviceID"];
             // No null guard is needed, because casting null to an array type gives null.
-            partition.PowerManagementCapabilities = (ushort?[])v["PowerManagementCapabilities"];
+            partition.PowerManagementCapabilities = ((ushort[])v["PowerManagementCapabilities"])?.Select(c => (ushort?)c).ToArray();
             partition.PowerManagementSupported = v["PowerManagementSupported"] == null ? default(bool?) : (bool?)v["PowerManagementSupported"];
             partition.PrimaryPartition = v["PrimaryPartition"] == null ? default(bool?) : (bool?)v["PrimaryPartition"];
             partition.Purpose = (string)v["Purpose"];

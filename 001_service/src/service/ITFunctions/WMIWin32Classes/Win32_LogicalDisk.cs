@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Management;
 
 namespace service.ITFunctions.WMIWin32Classes
@@ -66,10 +67,10 @@ namespace service.ITFunctions.WMIWin32Classes
             Win32_LogicalDisk temp = new Win32_LogicalDisk();
             // This upcast only changes the static type; it is the same instance.
             ManagementBaseObject disk = (ManagementBaseObject)b;
-            // Guarded because null cannot unbox into the non-nullable DateTime.
+            // WMI gives dates as DMTF text; guarded because null cannot be converted to a DateTime.
             if (disk["InstallDate"] != null)
             {
-                temp.InstallDate = (DateTime)disk["InstallDate"];
+                temp.InstallDate = ManagementDateTimeConverter.ToDateTime((string)disk["InstallDate"]);
             }
             // Properties[name] throws ManagementException when the class has no such property. A
             // property that exists but holds nothing has a Value of null.
@@ -107,7 +108,7 @@ namespace service.ITFunctions.WMIWin32Classes
             temp.NumberOfBlocks = (ulong?)disk["NumberOfBlocks"];
             temp.PNPDeviceID = (String)disk["PNPDeviceID"];
             // A null capability list stays null rather than becoming an empty array.
-            temp.PowerManagementCapabilities = (UInt16?[])disk["PowerManagementCapabilities"];
+            temp.PowerManagementCapabilities = ((UInt16[])disk["PowerManagementCapabilities"])?.Select(c => (UInt16?)c).ToArray();
             temp.PowerManagementSupported = (disk["PowerManagementSupported"] == null ? default(bool?) : (bool?)disk["PowerManagementSupported"]);
             temp.ProviderName = (String)disk["ProviderName"];
             temp.Purpose = (String)disk["Purpose"];

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Management;
 using service.Utility;
 
@@ -64,9 +65,9 @@ namespace service.ITFunctions.WMIWin32Classes {
        result.DriveLetter = "";
       }
       // InstallDate is not nullable, so when WMI returns null it keeps DateTime.MinValue rather
-      // than throwing on the cast.
+      // than throwing on the conversion of the DMTF text.
       if (v["InstallDate"] != null)
-        result.InstallDate = (DateTime)v["InstallDate"];
+        result.InstallDate = ManagementDateTimeConverter.ToDateTime((string)v["InstallDate"]);
       // Keeps the source object so later code can still reach properties that this class does not
       // copy.
       result.volume = v;
@@ -97,7 +98,7 @@ namespace service.ITFunctions.WMIWin32Classes {
       result.PNPDeviceID = (v["PNPDeviceID"] != null ? (string)v["PNPDeviceID"] : "");
       // The array is cast as it is returned; when the property is absent the field stays null
       // rather than becoming an empty array.
-      result.PowerManagementCapabilities = (v["PowerManagementCapabilities"] != null ? (UInt16?[])v["PowerManagementCapabilities"] : null);
+      result.PowerManagementCapabilities = (v["PowerManagementCapabilities"] != null ? ((UInt16[])v["PowerManagementCapabilities"]).Select(c => (UInt16?)c).ToArray() : null);
       result.PowerManagementSupported = (Boolean?)(v["PowerManagementSupported"] != null ? (v["PowerManagementSupported"]) : default(Boolean?));
       result.Purpose = (v["Purpose"] != null ? (string)v["Purpose"] : "");
       result.QuotasEnabled = (Boolean?)(v["QuotasEnabled"] != null ? (v["QuotasEnabled"]) : default(Boolean?));
