@@ -395,23 +395,38 @@ namespace GarvaRa
         }
         private void service_run_button_Click(object sender, RoutedEventArgs e)
         {
-            varglobal.sc.Start();
-            this.Cursor = Cursors.Wait;
-            varglobal.sc.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(30));
-            IsServiceRunning(varglobal.sc);
-            this.Cursor = Cursors.Arrow;
-            Utilities.log("Service Started");
+            try
+            {
+                varglobal.sc.Start();
+                this.Cursor = Cursors.Wait;
+                varglobal.sc.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(30));
+                servicestatus_textBlock.Text = IsServiceRunning(varglobal.sc);
+                this.Cursor = Cursors.Arrow;
+                Utilities.log("Service Started");
+            }
+            catch (Exception ex)
+            {
+                this.Cursor = Cursors.Arrow;
+                Utilities.log("Message: " + ex.Message);
+            }
         }
 
         private void service_stop_button_Click(object sender, RoutedEventArgs e)
         {
-
-            varglobal.sc.Stop();
-            this.Cursor = Cursors.Wait;
-            varglobal.sc.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(30));
-            IsServiceRunning(varglobal.sc);
-            this.Cursor = Cursors.Arrow;
-            Utilities.log("Service Stopped");
+            try
+            {
+                varglobal.sc.Stop();
+                this.Cursor = Cursors.Wait;
+                varglobal.sc.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(30));
+                servicestatus_textBlock.Text = IsServiceRunning(varglobal.sc);
+                this.Cursor = Cursors.Arrow;
+                Utilities.log("Service Stopped");
+            }
+            catch (Exception ex)
+            {
+                this.Cursor = Cursors.Arrow;
+                Utilities.log("Message: " + ex.Message);
+            }
         }
 
         private async void service_install_button_Click(object sender, RoutedEventArgs e)
@@ -721,7 +736,7 @@ namespace GarvaRa
                     }
                 }
 
-                if (IsServiceRunning(varglobal.sc) == "Stopped" || IsServiceRunning(varglobal.sc) == "Paused")
+                if (GetSvcStatus(varglobal.sc) == "Stopped" || GetSvcStatus(varglobal.sc) == "Paused")
                 {
                     try
                     {
@@ -1318,7 +1333,7 @@ namespace GarvaRa
 
         private void note_textBox_Initialized(object sender, EventArgs e)
         {
-            wg_name_textBox.MaxLength = 255;
+            note_textBox.MaxLength = 255;
             note_textBox.Text = varglobal.ini.IniReadValue("SETTINGS", "pc_notes", "");
         }
 
