@@ -3,7 +3,7 @@ using System;
 namespace NamedPipesInterop
 {
     /// <summary>
-    /// Base of the pipe exceptions in PipetestInterop.cs.
+    /// Base of the pipe exceptions in PipeServerExceptions.cs.
     /// </summary>
     [Serializable]
     public class PipeInteropException : Exception
