@@ -108,7 +108,7 @@ public class EncryptHashClass
     }
 
     private const char vbNullChar = '\0';
-    private static ICryptoTransform __Get_AES128_Transform(string password, bool AsDecryptor)
+    private static ICryptoTransform GetAES128Transform(string password, bool AsDecryptor)
     {
         var Provider = new SHA256CryptoServiceProvider();
         var Hash = Provider.ComputeHash(System.Text.Encoding.Unicode.GetBytes(password));
@@ -130,7 +130,7 @@ public class EncryptHashClass
     public static string AES128_Encrypt(string Value, string Password)
     {
         byte[] ValueBytes = System.Text.Encoding.Unicode.GetBytes(Value);
-        using (ICryptoTransform ct = __Get_AES128_Transform(Password, false))
+        using (ICryptoTransform ct = GetAES128Transform(Password, false))
         {
             var encValues = ct.TransformFinalBlock(ValueBytes, 0, ValueBytes.Length);
             return Convert.ToBase64String(encValues);
@@ -140,7 +140,7 @@ public class EncryptHashClass
     public static string AES128_Decrypt(string Value, string Password)
     {
         byte[] ValueBytes = Convert.FromBase64String(Value);
-        using (ICryptoTransform ct = __Get_AES128_Transform(Password, true))
+        using (ICryptoTransform ct = GetAES128Transform(Password, true))
         {
             var decValuesBytes = ct.TransformFinalBlock(ValueBytes, 0, ValueBytes.Length);
             return System.Text.Encoding.Unicode.GetString(decValuesBytes);

@@ -25,7 +25,7 @@ namespace BelroZa.WindowsService
         /// First tick comes 25 seconds after construction, then every 25 seconds on a thread-pool
         /// thread, which is why it calls a static callback that uses the static hubClient.
         /// </summary>
-        public System.Threading.Timer testTimer = new System.Threading.Timer(new System.Threading.TimerCallback(CheckHubStatus), null, 25000, 25000);
+        public System.Threading.Timer hubStatusTimer = new System.Threading.Timer(new System.Threading.TimerCallback(CheckHubStatus), null, 25000, 25000);
 
         /// <summary>
         /// Watchdog that restarts the hub connection when it is found Disconnected. Other states

@@ -103,9 +103,9 @@ namespace service.Utility
             string log_filename = "";
             log_filename = varglobal.default_log_filename;
             //-----------------------------------------------------------------//
-            DateTime nn = DateTime.Now;
+            DateTime now = DateTime.Now;
 
-            string full_msg = nn.ToString("dd-MM-yyyy H:mm:ss") + " " + msg;
+            string full_msg = now.ToString("dd-MM-yyyy H:mm:ss") + " " + msg;
 
             try
             {

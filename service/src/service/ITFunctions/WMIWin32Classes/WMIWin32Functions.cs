@@ -127,7 +127,7 @@ namespace service.ITFunctions.WMIWin32Classes {
      /// Unlike the encryptable-volume version, exceptions here reach the caller.
      /// </summary>
      public static List<Win32_Volume> GetVolumeCollection(string className, ManagementScope scope) {
-      List<Win32_Volume> win32EncryptableVolumes = new List<Win32_Volume>();
+      List<Win32_Volume> win32Volumes = new List<Win32_Volume>();
 
       string query = string.Format(
               System.Globalization.CultureInfo.InvariantCulture,
@@ -144,15 +144,15 @@ namespace service.ITFunctions.WMIWin32Classes {
         "No {0} could be found", className));
          varglobal.result = string.Format(CultureInfo.CurrentCulture,
         "No {0} could be found", className);
-         return win32EncryptableVolumes;
+         return win32Volumes;
         }
 
         foreach (ManagementObject obj in managementObjects) {
-         var w32EncryptableVolume = (Win32_Volume)obj;
-         win32EncryptableVolumes.Add(w32EncryptableVolume);
+         var w32Volume = (Win32_Volume)obj;
+         win32Volumes.Add(w32Volume);
         }
 
-        return win32EncryptableVolumes;
+        return win32Volumes;
        }
       }
      }
@@ -221,7 +221,7 @@ namespace service.ITFunctions.WMIWin32Classes {
      }
 
      public static List<Win32_Volume> GetVolumeByProperty(string _property, string _propertyName, ManagementScope scope) {
-      List<Win32_Volume> Win32_VolumeS = new List<Win32_Volume>();
+      List<Win32_Volume> win32Volumes = new List<Win32_Volume>();
 
       // Only the value is escaped, for a single-quoted WQL string: a\b'c becomes a\\b\'c. The
       // property name is inserted as given, so it must be a valid Win32_Volume property.
@@ -241,16 +241,16 @@ namespace service.ITFunctions.WMIWin32Classes {
         "No Volumes could be found for that partition"));
          varglobal.result = string.Format(CultureInfo.CurrentCulture,
         "No Volumes could be found for that partition");
-         return Win32_VolumeS;
+         return win32Volumes;
         }
 
         foreach (ManagementObject obj in managementObjects) {
-         var w32Partition = (Win32_Volume)obj;
+         var w32Volume = (Win32_Volume)obj;
 
-         Win32_VolumeS.Add(w32Partition);
+         win32Volumes.Add(w32Volume);
         }
 
-        return Win32_VolumeS;
+        return win32Volumes;
        }
       }
      }
