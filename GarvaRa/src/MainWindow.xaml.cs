@@ -58,7 +58,7 @@ namespace GarvaRa
                 varglobal.starting = true;
                 varglobal.ini = new IniFile(varglobal.default_ini_path);
 
-                varglobal.isVerySilent = (varglobal.ini.IniReadValue("SETUP", "isVerySilent", "").ToUpper() == "YES") ? true : false;
+                varglobal.isVerySilent = varglobal.ini.IniReadValue("SETUP", "isVerySilent", "").ToUpper() == "YES";
                 if (varglobal.isVerySilent)
                 {
                     App.argsList.Add("-Iconize");
@@ -204,11 +204,11 @@ namespace GarvaRa
             varglobal.pc_status = varglobal.ini.IniReadValue("ACCESS", "Registered", "");
             varglobal.license = varglobal.ini.IniReadValue("ACCESS", "license", "");
             varglobal.IsRegistered = varglobal.ini.IniReadValue("ACCESS", "Registered", "").ToUpper();
-            varglobal.use_proxy = (varglobal.ini.IniReadValue("CONNECTION_SETTINGS", "use_proxy", "").ToUpper() == "TRUE") ? true : false;
-            varglobal.useBetaChannel = (varglobal.ini.IniReadValue("SERVICE", "useBetaChannel", "").ToUpper() == "YES") ? true : false;
-            varglobal.use_credentials_proxy = (varglobal.ini.IniReadValue("CONNECTION_SETTINGS", "UseCredentials", "").ToUpper() == "YES") ? true : false;
-            varglobal.skip_setup = (varglobal.ini.IniReadValue("SETUP", "skip", "").ToUpper() == "YES") ? true : false;
-            varglobal.first_run = (varglobal.ini.IniReadValue("SETUP", "firstRun", "").ToUpper() == "YES") ? true : false;
+            varglobal.use_proxy = varglobal.ini.IniReadValue("CONNECTION_SETTINGS", "use_proxy", "").ToUpper() == "TRUE";
+            varglobal.useBetaChannel = varglobal.ini.IniReadValue("SERVICE", "useBetaChannel", "").ToUpper() == "YES";
+            varglobal.use_credentials_proxy = varglobal.ini.IniReadValue("CONNECTION_SETTINGS", "UseCredentials", "").ToUpper() == "YES";
+            varglobal.skip_setup = varglobal.ini.IniReadValue("SETUP", "skip", "").ToUpper() == "YES";
+            varglobal.first_run = varglobal.ini.IniReadValue("SETUP", "firstRun", "").ToUpper() == "YES";
             varglobal.pc_notes = varglobal.ini.IniReadValue("SETTINGS", "pc_notes", "");
             varglobal.isUpdated = varglobal.ini.IniReadValue("UPDATE", "isUpdated", "");
 
@@ -1121,7 +1121,7 @@ namespace GarvaRa
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
             downloader.DownloadFileCompleted += new AsyncCompletedEventHandler(Downloader_DownloadFileCompleted);
             downloader.DownloadProgressChanged += new DownloadProgressChangedEventHandler(Downloader_DownloadProgressChanged);
-            varglobal.useBetaChannel = (varglobal.ini.IniReadValue("SERVICE", "useBetaChannel", "").ToUpper() == "YES") ? true : false;
+            varglobal.useBetaChannel = varglobal.ini.IniReadValue("SERVICE", "useBetaChannel", "").ToUpper() == "YES";
             if (varglobal.useBetaChannel)
             {
                 Utilities.log("Downloading beta version...");
@@ -1319,7 +1319,7 @@ namespace GarvaRa
 
             if (msg == WM_SHOWME)
             {
-                ((Window)this).Visibility = Visibility.Visible;
+                Visibility = Visibility.Visible;
                 WindowState = WindowState.Normal;
                 Utilities.log("BelroZa configuration called from Ixlebex Backup: " + msg);
             }

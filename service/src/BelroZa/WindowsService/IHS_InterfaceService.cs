@@ -16,26 +16,22 @@ namespace BelroZa.WindowsService
     {
         public double Add(double n1, double n2)
         {
-            double result = n1 + n2;
-            return result;
+            return n1 + n2;
         }
 
         public double Subtract(double n1, double n2)
         {
-            double result = n1 - n2;
-            return result;
+            return n1 - n2;
         }
 
         public double Multiply(double n1, double n2)
         {
-            double result = n1 * n2;
-            return result;
+            return n1 * n2;
         }
 
         public double Divide(double n1, double n2)
         {
-            double result = n1 / n2;
-            return result;
+            return n1 / n2;
         }
 
         // PayLoad Sections

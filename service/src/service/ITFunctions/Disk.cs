@@ -74,7 +74,7 @@ namespace service.ITFunctions
                     // The partition style decides which layout subclass the object really is;
                     // every later cast to DiskLayoutGPT or DiskLayoutMBR relies on this flag, so
                     // both must stay in step.
-                    bool isGPT = diskLayout.DiskPartitionStyle == NativeMethods.PARTITION_STYLE.PARTITION_STYLE_GPT ? true : false;
+                    bool isGPT = diskLayout.DiskPartitionStyle == NativeMethods.PARTITION_STYLE.PARTITION_STYLE_GPT;
 
                     // get list of all partitions on disk
                     List<Win32_DiskPartition> partitionsList = WMIWin32Functions.GetPartitionsByRELPATH(disk.__RELPATH, varglobal.cimScope);
@@ -83,9 +83,6 @@ namespace service.ITFunctions
                     string diskGuid = "";
                     if (isGPT)
                     {
-                        // converting from DiskLayout to DiskLayoutGPT
-                        diskLayout = (NativeMethods.DiskLayoutGPT)diskLayout;
-
                         // set IsGPT property to disk
                         disk.IsGPT = true;
                         // get gpt disk guid
@@ -158,11 +155,10 @@ namespace service.ITFunctions
                         foreach (var currDisk_singleVolExtent in diskExtentsList)
                         {
                             // extent is identified by disknumber & starting sector
-                            bool isGpt = isGPT;
                             // Extents are tied to partitions by starting byte offset alone, which
                             // works because the disk number was already filtered; an extent with
                             // no matching partition is silently ignored.
-                            if (isGpt == true)
+                            if (isGPT)
                             {
                                 // get volume extent relative info to diskLayout info
                                 // partitions GPT cycle

@@ -100,8 +100,7 @@ namespace service.Utility
         internal static void log(string msg)
         {
             //----------------Log file (Full path)-----------------------------//
-            string log_filename = "";
-            log_filename = varglobal.default_log_filename;
+            string log_filename = varglobal.default_log_filename;
             //-----------------------------------------------------------------//
             DateTime now = DateTime.Now;
 

@@ -65,8 +65,7 @@ namespace service.ITFunctions.WMIWin32Classes
         public static explicit operator Win32_LogicalDisk(ManagementObject b)
         {
             Win32_LogicalDisk temp = new Win32_LogicalDisk();
-            // This upcast only changes the static type; it is the same instance.
-            ManagementBaseObject disk = (ManagementBaseObject)b;
+            ManagementBaseObject disk = b;
             // WMI gives dates as DMTF text; guarded because null cannot be converted to a DateTime.
             if (disk["InstallDate"] != null)
             {
@@ -93,8 +92,7 @@ namespace service.ITFunctions.WMIWin32Classes
             temp.Access = (ushort?)disk["Access"];
             temp.BlockSize = (ulong?)disk["BlockSize"];
 
-            var toSet = disk["DeviceID"];
-            temp.DeviceID = (String)toSet;
+            temp.DeviceID = (String)disk["DeviceID"];
             temp.DriveType = (uint?)disk["DriveType"];
             temp.ErrorCleared = (disk["ErrorCleared"] == null ? default(bool?) : (Boolean?)disk["ErrorCleared"]);
             temp.ErrorDescription = (String)disk["ErrorDescription"];
