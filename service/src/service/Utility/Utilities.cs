@@ -111,8 +111,6 @@ namespace service.Utility
                 using (StreamWriter w = new StreamWriter(log_filename, true))
                 {
                     w.WriteLine(full_msg);
-                    w.Flush();
-                    w.Close();
                 }
             }
             catch
